@@ -1,0 +1,360 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using MiveBex_Framework.Math;
+using MiveBex_Framework.Graphics;
+
+namespace DistributionViewer
+{
+    // CONSTANTS
+
+    public enum SURFACE_TYPE
+    {
+        /// <summary>
+        /// Numbering starts at 1 so that 0 matches no surface.
+        /// </summary>
+        SPHERE = 1,
+        CONE,
+        CIRCLE,
+        PATTERN
+    }
+
+    public enum CREATION_TYPE
+    {
+        AROUND_CENTER = 1,
+        HORIZONTAL,
+        VERTICAL,
+        DEPTH
+    }
+
+    public partial class DistributionViewerControl : UserControl
+    {
+        private System.ComponentModel.Container components;
+
+        /// <summary>
+        /// Null until the renderer is set up; every mouse, paint and camera handler checks it
+        /// first, so none of them act before InitializeViewer or after the renderer is released.
+        /// </summary>
+        unsafe private SoftwareRender* render = null;
+        private ArrayList distributionList = new ArrayList();
+
+        private float cameraRX = 0.0f;
+        private float cameraRY = 0.0f;
+
+        private bool firstInitialization = true;
+
+        private int toolActive = -1;
+        private int oldX;
+        private int oldY;
+
+
+        // CONTROL CONSTRUCTOR
+        unsafe public DistributionViewerControl()
+        {
+            InitializeComponent();
+
+            render = null;
+
+            distributionList = new ArrayList();
+
+            firstInitialization = true;
+
+            toolActive = -1;
+
+            cameraRY = 0.0f;
+            cameraRX = 0.0f;
+
+        }
+
+        public void AddDistribution(DistributionData data)
+        {
+            distributionList.Add(data);
+        }
+
+        public void ClearDistributions()
+        {
+            distributionList.Clear();
+        }
+
+        unsafe public void ResetCamera()
+        {
+            // The angles are only reset while a renderer exists; with none, the call leaves the
+            // camera as it was.
+            if (render != null)
+            {
+                cameraRY = 0.0f;
+                cameraRX = 0.0f;
+            }
+        }
+
+        // initialization void
+        public void InitializeViewer()
+        {
+            InitializeRender();
+
+            // Any dot sets added before this call are dropped here, so AddDistribution must come
+            // after InitializeViewer.
+            distributionList = new ArrayList();
+            toolActive = -1;
+
+            cameraRY = 0.0f;
+            cameraRX = 0.0f;
+        }
+
+        public void DeinitializeViewer()
+        {
+            DeinitializeRender();
+        }
+
+        /// <summary>
+        /// Fills a 4x4 rotation from two angles given in degrees, written four entries per column
+        /// as the comments mark; the last column stays zero except the final 1, so no translation
+        /// is applied.
+        /// </summary>
+        unsafe void CreateMatrixByAlphaBeta(Matrix4* matrix, float alpha, float beta)
+        {
+            float cosBeta, sinBeta, cosAlpha, sinAlpha, tempFloat;
+
+            // Degrees become radians: 90 gives about 1.5708, and the sine of that is about 1.
+            float unitAlpha = (float)((alpha * 3.1415927410125732) / 180.0);
+            float unitBeta = (float)((beta * 3.1415927410125732) / 180.0);
+
+            cosAlpha = (float)System.Math.Cos(unitAlpha);
+            sinAlpha = (float)System.Math.Sin(unitAlpha);
+
+            cosBeta = (float)System.Math.Cos(unitBeta);
+            sinBeta = (float)System.Math.Sin(unitBeta);
+
+            // column 0
+            matrix->matrix[0] = cosBeta * cosAlpha;
+            matrix->matrix[1] = -sinBeta;
+            tempFloat = -sinAlpha;
+            matrix->matrix[2] = tempFloat * cosBeta;
+            matrix->matrix[3] = 0.0f;
+
+            // column 1
+            matrix->matrix[4] = sinBeta * cosAlpha;
+            matrix->matrix[5] = cosBeta;
+            matrix->matrix[6] = tempFloat * sinBeta;
+            matrix->matrix[7] = 0.0f;
+
+            // column 2
+            matrix->matrix[8] = sinAlpha;
+            matrix->matrix[9] = 0.0f;
+            matrix->matrix[10] = cosAlpha;
+            matrix->matrix[11] = 0.0f;
+
+            // column third
+            matrix->matrix[12] = 0.0f;
+            matrix->matrix[13] = 0.0f;
+            matrix->matrix[14] = 0.0f;
+            matrix->matrix[15] = (float)1.0f;
+        }
+
+        /// <summary>
+        /// Uses the same angles as CreateMatrixByAlphaBeta with the two turns applied in the other
+        /// order, so the two results differ whenever both angles are nonzero.
+        /// </summary>
+        unsafe void CreateMatrixByBetaAlpha(Matrix4* matrix, float alpha, float beta)
+        {
+            float cosBeta, sinBeta, cosAlpha, sinAlpha, tempFloat;
+
+            float unitAlpha = (float)((alpha * 3.1415927410125732) / 180.0);
+            float unitBeta = (float)((beta * 3.1415927410125732) / 180.0);
+
+            cosAlpha = (float)System.Math.Cos(unitAlpha);
+            sinAlpha = (float)System.Math.Sin(unitAlpha);
+
+            cosBeta = (float)System.Math.Cos(unitBeta);
+            sinBeta = (float)System.Math.Sin(unitBeta);
+
+            // column 0
+            matrix->matrix[0] = cosBeta * cosAlpha;
+            matrix->matrix[1] = -cosAlpha * sinBeta;
+            tempFloat = -sinAlpha;
+            matrix->matrix[2] = tempFloat;
+            matrix->matrix[3] = 0.0f;
+
+            // column 1
+            matrix->matrix[4] = sinBeta;
+            matrix->matrix[5] = cosBeta;
+            matrix->matrix[6] = 0.0f;
+            matrix->matrix[7] = 0.0f;
+
+            // column 2
+            matrix->matrix[8] = cosBeta * sinAlpha;
+            matrix->matrix[9] = tempFloat * sinBeta;
+            matrix->matrix[10] = cosAlpha;
+            matrix->matrix[11] = 0.0f;
+
+            // column third
+            matrix->matrix[12] = 0.0f;
+            matrix->matrix[13] = 0.0f;
+            matrix->matrix[14] = 0.0f;
+            matrix->matrix[15] = (float)1.0f;
+        }
+
+        /// <summary>
+        /// With gamma at 0 this is a pure alpha turn: entries 5 and 10 follow cosGamma and
+        /// cosAlpha, and entries 1 and 9 are 0.
+        /// </summary>
+        unsafe void CreateMatrixByAlphaGamma(Matrix4* matrix, float alpha, float gamma)
+        {
+            float cosGamma, sinGamma, cosAlpha, sinAlpha;
+
+            float unitAlpha = (float)((alpha * 3.1415927410125732) / 180.0);
+            float unitGamma = (float)((gamma * 3.1415927410125732) / 180.0);
+
+            cosAlpha = (float)System.Math.Cos(unitAlpha);
+            sinAlpha = (float)System.Math.Sin(unitAlpha);
+
+            cosGamma = (float)System.Math.Cos(unitGamma);
+            sinGamma = (float)System.Math.Sin(unitGamma);
+
+            // column 0
+            matrix->matrix[0] = cosAlpha;
+            matrix->matrix[1] = 0.0f;
+            matrix->matrix[2] = -sinAlpha;
+            matrix->matrix[3] = 0.0f;
+
+            // column 1
+            matrix->matrix[4] = sinGamma * sinAlpha;
+            matrix->matrix[5] = cosGamma;
+            matrix->matrix[6] = sinGamma * cosAlpha;
+            matrix->matrix[7] = 0.0f;
+
+            // column 2
+            matrix->matrix[8] = cosGamma * sinAlpha;
+            matrix->matrix[9] = -sinGamma;
+            matrix->matrix[10] = cosGamma * cosAlpha;
+            matrix->matrix[11] = 0.0f;
+
+            // column third
+            matrix->matrix[12] = 0.0f;
+            matrix->matrix[13] = 0.0f;
+            matrix->matrix[14] = 0.0f;
+            matrix->matrix[15] = (float)1.0f;
+        }
+
+
+        ///<summary>Initialize component</summary> 
+        private void InitializeComponent()
+        {
+            this.AllowDrop = true;
+            this.Name = "DistributionViewerControl";
+            this.Size = new System.Drawing.Size(320, 312);
+            this.Resize += new System.EventHandler(this.DistributionViewerControl_Resize);
+            this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.DistributionViewerControl_MouseUp);
+            this.Load += new System.EventHandler(this.DistributionViewerControl_Load);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.DistributionViewerControl_Paint);
+            this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.DistributionViewerControl_MouseMove);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.DistributionViewerControl_MouseDown);
+
+        }
+
+        private void DistributionViewerControl_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+        {
+            unsafe
+            {
+                if (render != null)
+                {
+                    RedrawAll();
+
+                }
+            }
+        }
+
+        private void DistributionViewerControl_Load(object sender, System.EventArgs e)
+        {
+        }
+
+        private void DistributionViewerControl_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            unsafe
+            {
+                if (render != null)
+                {
+                    // Value 1 marks a rotate drag in progress; -1 means idle, and MouseMove only
+                    // turns the view while it is 1.
+                    toolActive = 1;
+                    oldX = e.X;
+                    oldY = e.Y;
+                }
+            }
+        }
+
+        private void DistributionViewerControl_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            unsafe
+            {
+                if (render != null)
+                {
+                    if (toolActive == 1)
+                    {
+                        // Horizontal drag turns about Y and vertical drag about X, one degree per
+                        // pixel moved since the last event; the angles grow without wrapping, e.g.
+                        // a 90 pixel drag to the right adds 90 to cameraRY.
+                        cameraRY = (float)((e.X - oldX) + cameraRY);
+                        cameraRX = (float)((e.Y - oldY) + cameraRX);
+                        RedrawAll();
+
+                        // The anchor moves to the current point after each redraw, so the next
+                        // move adds only its own delta and is not counted twice.
+                        oldX = e.X;
+                        oldY = e.Y;
+                    }
+                }
+            }
+        }
+
+        private void DistributionViewerControl_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            unsafe
+            {
+                if (render != null)
+                {
+                    toolActive = -1;
+                }
+            }
+        }
+    }
+
+
+    /// <summary>
+    /// One dot, placed by x and y, with its color held as an int.
+    /// </summary>
+    public class DistributionDot
+    {
+        public double x;
+        public double y;
+        public int color;
+        public DistributionDot()
+        {
+        }
+    }
+
+    public class DistributionData
+    {
+        /// <summary>
+        /// Stored as int; the values are meant to match SURFACE_TYPE and CREATION_TYPE, both of
+        /// which start at 1, so 0 matches no member.
+        /// </summary>
+        public int surfaceType;
+        public int creationType;
+        public double alpha;
+        public double beta;
+        public double width;
+        public double height;
+        public int layerColor;
+        public int layerStep;
+        public ArrayList dotList;
+        public DistributionData()
+        {
+        }
+
+    }
+
+
+}
