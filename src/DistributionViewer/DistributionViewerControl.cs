@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using MiveBex_Framework.Math;
 using MiveBex_Framework.Graphics;
@@ -106,6 +107,83 @@ namespace DistributionViewer
         public void DeinitializeViewer()
         {
             DeinitializeRender();
+        }
+
+        unsafe void InitializeRender()
+        {
+            DeinitializeRender();
+
+            render = (SoftwareRender*)Marshal.AllocHGlobal(sizeof(SoftwareRender));
+            *render = new SoftwareRender();
+            render->SetSize(ClientSize.Width, ClientSize.Height);
+        }
+
+        unsafe void DeinitializeRender()
+        {
+            if (render != null)
+            {
+                render->Free();
+                Marshal.FreeHGlobal((IntPtr)render);
+                render = null;
+            }
+        }
+
+        /// <summary>
+        /// Draws every dot, one pixel each, on its data's surface at unit size, turned by the
+        /// data's alpha and beta and then by the camera, and shows the buffer on the control.
+        /// </summary>
+        unsafe void RedrawAll()
+        {
+            // turns[0] is the data's own turn, turns[1] the camera's.
+            Matrix4* turns = stackalloc Matrix4[2];
+            CreateMatrixByAlphaGamma(&turns[1], cameraRY, cameraRX);
+
+            double centerX = ClientSize.Width / 2;
+            double centerY = ClientSize.Height / 2;
+            double scale = System.Math.Min(ClientSize.Width, ClientSize.Height) / 3.0;
+
+            render->Clear(BackColor.ToArgb());
+            foreach (DistributionData data in distributionList)
+            {
+                CreateMatrixByAlphaBeta(&turns[0], (float)data.alpha, (float)data.beta);
+                foreach (DistributionDot dot in data.dotList)
+                {
+                    double u = dot.x / data.width;
+                    double v = dot.y / data.height;
+                    double a = u * 2.0 * System.Math.PI;
+                    double b = (v - 0.5) * System.Math.PI;
+                    double[] point;
+                    switch ((SURFACE_TYPE)data.surfaceType)
+                    {
+                        case SURFACE_TYPE.SPHERE:
+                            point = new double[] { System.Math.Cos(b) * System.Math.Cos(a), System.Math.Sin(b), System.Math.Cos(b) * System.Math.Sin(a) };
+                            break;
+                        case SURFACE_TYPE.CONE:
+                            point = new double[] { (1.0 - v) * System.Math.Cos(a), v - 0.5, (1.0 - v) * System.Math.Sin(a) };
+                            break;
+                        case SURFACE_TYPE.CIRCLE:
+                            point = new double[] { v * System.Math.Cos(a), v * System.Math.Sin(a), 0.0 };
+                            break;
+                        case SURFACE_TYPE.PATTERN:
+                            point = new double[] { u - 0.5, v - 0.5, 0.0 };
+                            break;
+                        default:
+                            continue;
+                    }
+
+                    for (int k = 0; k < 2; k++)
+                    {
+                        float* m = turns[k].matrix;
+                        double x = point[0], y = point[1], z = point[2];
+                        for (int row = 0; row < 3; row++)
+                            point[row] = m[row] * x + m[4 + row] * y + m[8 + row] * z;
+                    }
+
+                    render->SetPixel((int)System.Math.Round(centerX + scale * point[0]),
+                        (int)System.Math.Round(centerY - scale * point[1]), dot.color);
+                }
+            }
+            render->Present(Handle);
         }
 
         /// <summary>
@@ -268,6 +346,18 @@ namespace DistributionViewer
 
         private void DistributionViewerControl_Load(object sender, System.EventArgs e)
         {
+        }
+
+        private void DistributionViewerControl_Resize(object sender, System.EventArgs e)
+        {
+            unsafe
+            {
+                if (render != null)
+                {
+                    render->SetSize(ClientSize.Width, ClientSize.Height);
+                    RedrawAll();
+                }
+            }
         }
 
         private void DistributionViewerControl_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
