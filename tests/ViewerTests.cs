@@ -53,6 +53,13 @@ public class ViewerTests : IDisposable
         }
     }
 
+    // The dot lands at (175, 150).
+    void StartWithDotRightOfCentre()
+    {
+        viewer.InitializeViewer();
+        viewer.AddDistribution(Dot(SURFACE_TYPE.PATTERN, 0.75, 0.5, Red));
+    }
+
     int Redrawn(int x, int y)
     {
         viewer.Refresh();
@@ -63,8 +70,7 @@ public class ViewerTests : IDisposable
     public void StartAndDraw_DrawsDotsAddedAfterInitializeViewerOnly()
     {
         viewer.AddDistribution(Dot(SURFACE_TYPE.PATTERN, 0.25, 0.5, Blue));
-        viewer.InitializeViewer();
-        viewer.AddDistribution(Dot(SURFACE_TYPE.PATTERN, 0.75, 0.5, Red));
+        StartWithDotRightOfCentre();
 
         Assert.Equal(Red, Redrawn(175, 150));
         Assert.Equal(0xFFFFFF, At(125, 150));
@@ -73,8 +79,7 @@ public class ViewerTests : IDisposable
     [Fact]
     public void ClearDistributions_LeavesNoDot()
     {
-        viewer.InitializeViewer();
-        viewer.AddDistribution(Dot(SURFACE_TYPE.PATTERN, 0.75, 0.5, Red));
+        StartWithDotRightOfCentre();
         Assert.Equal(Red, Redrawn(175, 150));
 
         viewer.ClearDistributions();
@@ -84,8 +89,7 @@ public class ViewerTests : IDisposable
     [Fact]
     public void Drag_TurnsAboutYHorizontallyAndAboutXVertically()
     {
-        viewer.InitializeViewer();
-        viewer.AddDistribution(Dot(SURFACE_TYPE.PATTERN, 0.75, 0.5, Red));
+        StartWithDotRightOfCentre();
         viewer.AddDistribution(Dot(SURFACE_TYPE.PATTERN, 0.5, 0.75, Green));
 
         viewer.Drag(180, 0);
@@ -100,8 +104,7 @@ public class ViewerTests : IDisposable
     [Fact]
     public void ResetCamera_PutsTheDotBack()
     {
-        viewer.InitializeViewer();
-        viewer.AddDistribution(Dot(SURFACE_TYPE.PATTERN, 0.75, 0.5, Red));
+        StartWithDotRightOfCentre();
         viewer.Drag(180, 0);
         Assert.Equal(0xFFFFFF, At(175, 150));
 
@@ -112,8 +115,7 @@ public class ViewerTests : IDisposable
     [Fact]
     public void Resize_DrawsWhereTheNewSizePutsTheDot()
     {
-        viewer.InitializeViewer();
-        viewer.AddDistribution(Dot(SURFACE_TYPE.PATTERN, 0.75, 0.5, Red));
+        StartWithDotRightOfCentre();
         viewer.Size = new Size(600, 600);
         Application.DoEvents();
 
@@ -123,8 +125,7 @@ public class ViewerTests : IDisposable
     [Fact]
     public void DeinitializeViewer_StopsDrawingAndDragging()
     {
-        viewer.InitializeViewer();
-        viewer.AddDistribution(Dot(SURFACE_TYPE.PATTERN, 0.75, 0.5, Red));
+        StartWithDotRightOfCentre();
         viewer.DeinitializeViewer();
 
         viewer.Drag(180, 0);
