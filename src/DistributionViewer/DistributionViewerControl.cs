@@ -228,7 +228,7 @@ namespace DistributionViewer
             matrix->matrix[12] = 0.0f;
             matrix->matrix[13] = 0.0f;
             matrix->matrix[14] = 0.0f;
-            matrix->matrix[15] = (float)1.0f;
+            matrix->matrix[15] = 1.0f;
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace DistributionViewer
             matrix->matrix[12] = 0.0f;
             matrix->matrix[13] = 0.0f;
             matrix->matrix[14] = 0.0f;
-            matrix->matrix[15] = (float)1.0f;
+            matrix->matrix[15] = 1.0f;
         }
 
         /// <summary>
@@ -313,7 +313,7 @@ namespace DistributionViewer
             matrix->matrix[12] = 0.0f;
             matrix->matrix[13] = 0.0f;
             matrix->matrix[14] = 0.0f;
-            matrix->matrix[15] = (float)1.0f;
+            matrix->matrix[15] = 1.0f;
         }
 
 
@@ -386,8 +386,8 @@ namespace DistributionViewer
                         // Horizontal drag turns about Y and vertical drag about X, one degree per
                         // pixel moved since the last event; the angles grow without wrapping, e.g.
                         // a 90 pixel drag to the right adds 90 to cameraRY.
-                        cameraRY = (float)((e.X - oldX) + cameraRY);
-                        cameraRX = (float)((e.Y - oldY) + cameraRX);
+                        cameraRY = (e.X - oldX) + cameraRY;
+                        cameraRX = (e.Y - oldY) + cameraRX;
                         RedrawAll();
 
                         // The anchor moves to the current point after each redraw, so the next
