@@ -193,7 +193,7 @@ namespace DistributionViewer
         /// </summary>
         unsafe void CreateMatrixByAlphaBeta(Matrix4* matrix, float alpha, float beta)
         {
-            float cosBeta, sinBeta, cosAlpha, sinAlpha, tempFloat;
+            float cosBeta, sinBeta, cosAlpha, sinAlpha;
 
             // Degrees become radians: 90 gives about 1.5708, and the sine of that is about 1.
             float unitAlpha = (float)((alpha * 3.1415927410125732) / 180.0);
@@ -208,14 +208,13 @@ namespace DistributionViewer
             // column 0
             matrix->matrix[0] = cosBeta * cosAlpha;
             matrix->matrix[1] = -sinBeta;
-            tempFloat = -sinAlpha;
-            matrix->matrix[2] = tempFloat * cosBeta;
+            matrix->matrix[2] = -sinAlpha * cosBeta;
             matrix->matrix[3] = 0.0f;
 
             // column 1
             matrix->matrix[4] = sinBeta * cosAlpha;
             matrix->matrix[5] = cosBeta;
-            matrix->matrix[6] = tempFloat * sinBeta;
+            matrix->matrix[6] = -sinAlpha * sinBeta;
             matrix->matrix[7] = 0.0f;
 
             // column 2
@@ -237,7 +236,7 @@ namespace DistributionViewer
         /// </summary>
         unsafe void CreateMatrixByBetaAlpha(Matrix4* matrix, float alpha, float beta)
         {
-            float cosBeta, sinBeta, cosAlpha, sinAlpha, tempFloat;
+            float cosBeta, sinBeta, cosAlpha, sinAlpha;
 
             float unitAlpha = (float)((alpha * 3.1415927410125732) / 180.0);
             float unitBeta = (float)((beta * 3.1415927410125732) / 180.0);
@@ -251,8 +250,7 @@ namespace DistributionViewer
             // column 0
             matrix->matrix[0] = cosBeta * cosAlpha;
             matrix->matrix[1] = -cosAlpha * sinBeta;
-            tempFloat = -sinAlpha;
-            matrix->matrix[2] = tempFloat;
+            matrix->matrix[2] = -sinAlpha;
             matrix->matrix[3] = 0.0f;
 
             // column 1
@@ -263,7 +261,7 @@ namespace DistributionViewer
 
             // column 2
             matrix->matrix[8] = cosBeta * sinAlpha;
-            matrix->matrix[9] = tempFloat * sinBeta;
+            matrix->matrix[9] = -sinAlpha * sinBeta;
             matrix->matrix[10] = cosAlpha;
             matrix->matrix[11] = 0.0f;
 
