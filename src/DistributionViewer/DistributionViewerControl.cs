@@ -223,7 +223,7 @@ namespace DistributionViewer
             matrix->matrix[10] = cosAlpha;
             matrix->matrix[11] = 0.0f;
 
-            // column third
+            // column 3
             matrix->matrix[12] = 0.0f;
             matrix->matrix[13] = 0.0f;
             matrix->matrix[14] = 0.0f;
@@ -265,7 +265,7 @@ namespace DistributionViewer
             matrix->matrix[10] = cosAlpha;
             matrix->matrix[11] = 0.0f;
 
-            // column third
+            // column 3
             matrix->matrix[12] = 0.0f;
             matrix->matrix[13] = 0.0f;
             matrix->matrix[14] = 0.0f;
@@ -307,7 +307,7 @@ namespace DistributionViewer
             matrix->matrix[10] = cosGamma * cosAlpha;
             matrix->matrix[11] = 0.0f;
 
-            // column third
+            // column 3
             matrix->matrix[12] = 0.0f;
             matrix->matrix[13] = 0.0f;
             matrix->matrix[14] = 0.0f;
